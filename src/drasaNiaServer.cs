@@ -1,0 +1,49 @@
+namespace DrasaNia
+{
+	public class drasaNiaServer
+	{
+		#region Variables
+		public string myName;
+		public int myKeepAliveCurrent;
+		public int myKeepAliveDefault;
+		public System.Timers.Timer myKeepAliveTimer;
+		public bool myAskedToJoin;
+		#endregion Variables
+		#region Methods
+		public drasaNiaServer(string name)
+		{
+			myName = name;
+			// Integer division drops the fraction first: an update rate of 2500 ms gives 2 * 5 =
+			// 10 ticks, and any rate under 1000 ms gives 0.
+			myKeepAliveDefault = ((drasaNiaForm.myXMLSettings.DRASANIA_USER_UPDATERATE / 1000) * 5);
+			myKeepAliveCurrent = myKeepAliveDefault;
+			// Each tick takes one off the counter; nothing here stops it at zero, so callers must
+			// read and reset it.
+			myKeepAliveTimer = new System.Timers.Timer(1000);
+			myKeepAliveTimer.Elapsed += new System.Timers.ElapsedEventHandler(myKeepAliveTimer_Elapsed);
+			myAskedToJoin = false;
+		}
+
+		protected void myKeepAliveTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		{
+			myKeepAliveCurrent--;
+		}
+		
+		public void reset()
+		{
+			myKeepAliveCurrent = myKeepAliveDefault;
+		}
+		
+		public void start()
+		{
+			myKeepAliveTimer.Start();
+		}
+		
+		public void stop()
+		{
+			// Dispose rather than Stop, so a stopped server cannot be started again.
+			myKeepAliveTimer.Dispose();
+		}
+		#endregion Methods
+	}
+}
