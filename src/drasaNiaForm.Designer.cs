@@ -35,6 +35,7 @@ namespace DrasaNia
             this.Options = new System.Windows.Forms.ToolStripMenuItem();
             this.Chat = new System.Windows.Forms.ToolStripMenuItem();
             this.Launch = new System.Windows.Forms.ToolStripMenuItem();
+            this.Specify = new System.Windows.Forms.ToolStripMenuItem();
             this.Forums = new System.Windows.Forms.ToolStripMenuItem();
             this.How = new System.Windows.Forms.ToolStripMenuItem();
             this.Forward = new System.Windows.Forms.ToolStripMenuItem();
@@ -77,6 +78,7 @@ namespace DrasaNia
             this.toolStripSeparator3,
             this.Chat,
             this.Launch,
+            this.Specify,
             this.toolStripSeparator2,
             this.Forums,
             this.How,
@@ -85,7 +87,7 @@ namespace DrasaNia
             this.Exit});
             this.drasaNiaMenu.LayoutStyle = System.Windows.Forms.ToolStripLayoutStyle.HorizontalStackWithOverflow;
             this.drasaNiaMenu.Name = "drasaNiaMenu";
-            this.drasaNiaMenu.Size = new System.Drawing.Size(185, 198);
+            this.drasaNiaMenu.Size = new System.Drawing.Size(185, 220);
             this.drasaNiaMenu.Opened += new System.EventHandler(this.drasaNiaMenu_Opened);
             this.drasaNiaMenu.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.drasaNiaMenu_ItemClicked);
             // 
@@ -108,6 +110,12 @@ namespace DrasaNia
             this.Launch.Name = "Launch";
             this.Launch.Size = new System.Drawing.Size(184, 22);
             this.Launch.Text = "Launch C&&C95";
+            // 
+            // Specify
+            // 
+            this.Specify.Name = "Specify";
+            this.Specify.Size = new System.Drawing.Size(184, 22);
+            this.Specify.Text = "Select CC95 path";
             // 
             // Forums
             // 
@@ -309,6 +317,7 @@ namespace DrasaNia
         private System.Windows.Forms.ToolStripMenuItem Forward;
         private System.Windows.Forms.ToolStripMenuItem How;
         private System.Windows.Forms.ToolStripMenuItem Launch;
+        private System.Windows.Forms.ToolStripMenuItem Specify;
         private System.Windows.Forms.ToolTip drasaNiaGameNotification;
         private System.Windows.Forms.GroupBox boxInfo;
         private System.Windows.Forms.Label lblGatewayIP;

@@ -9,9 +9,9 @@ using Microsoft.Win32;
 using System.IO;
 using System.Drawing;
 using System.Management;
-using cncNetcodec;
-using cncNetcodec.packets.decode;
-using cncNetcodec.packets;
+using static DrasaNia.cncNetcodec;
+using static DrasaNia.cncNetcodec.packets.decode;
+using static DrasaNia.cncNetcodec.packets;
 using System.Diagnostics;
 using System.Reflection;
 
@@ -269,6 +269,7 @@ namespace DrasaNia
                                 requestString.Append(responseString);
                             }
                         } while (bytesRead > 0);
+                        serverResponse.Close();
                         //decode client.list
                         myClientList.fillList(requestString.ToString());
                         sendBroadcast();
@@ -511,7 +512,7 @@ namespace DrasaNia
             {                
                 Process proc = new Process();
                 proc.StartInfo.Arguments = "-lan";
-                proc.StartInfo.FileName = myGamePath;
+                proc.StartInfo.FileName = myGamePath.Replace("\"", "");
                 proc.Start();
             }
             catch (System.Exception e) {
@@ -683,6 +684,7 @@ namespace DrasaNia
                     requestString.Append(responseString);
                 }
             } while (bytesRead > 0);
+            serverResponse.Close();
             return requestString.ToString();
         }
 

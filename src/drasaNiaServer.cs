@@ -8,6 +8,7 @@ namespace DrasaNia
 		public int myKeepAliveDefault;
 		public System.Timers.Timer myKeepAliveTimer;
 		public bool myAskedToJoin;
+		public System.Collections.ArrayList myUsers = new System.Collections.ArrayList();
 		#endregion Variables
 		#region Methods
 		public drasaNiaServer(string name)
@@ -29,6 +30,12 @@ namespace DrasaNia
 			myKeepAliveCurrent--;
 		}
 		
+		public void addUser(string name)
+		{
+			if (!myUsers.Contains(name))
+				myUsers.Add(name);
+		}
+
 		public void reset()
 		{
 			myKeepAliveCurrent = myKeepAliveDefault;
