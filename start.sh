@@ -35,6 +35,7 @@ if [ -z "${DISPLAY:-}" ]; then
   echo "display $DISPLAY"
   trayer --edge bottom --align right --widthtype request > /dev/null 2>&1 &
   pids+=($!)
+  for _ in $(seq 50); do xwininfo -name panel > /dev/null 2>&1 && break; sleep 0.2; done
   sleep 1
 fi
 cd "$out" || exit 1

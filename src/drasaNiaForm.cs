@@ -576,13 +576,24 @@ namespace DrasaNia
         public void debug(string s) {
             if (myXMLSettings.DRASANIA_USER_DEBUG)
             {
-                drasaNiaTray.ShowBalloonTip(1500, "Debug", s, ToolTipIcon.Info);
+                alert("Debug", s);
             }            
         }
         public void alert(string title, string text) {
+            // the tray's windows are drawn by the form's own thread: hand the work to it from the network threads
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(delegate { alert(title, text); }));
+                return;
+            }
             drasaNiaTray.ShowBalloonTip(1500, title, text, ToolTipIcon.Info);
         }
         public void receiving() {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(receiving));
+                return;
+            }
             drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "recieving.ico");
             drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "connected.ico");
         }

@@ -72,7 +72,6 @@ static class LobbyServer
                 body = new byte[0];
             }
             Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + request.RemoteEndPoint.Address + " GET " + request.RawUrl + " -> " + status + " " + Encoding.ASCII.GetString(body.Take(200).ToArray()).Replace("\n", " ").Replace("\r", "").Replace("\0", ""));
-            context.Response.KeepAlive = false;
             context.Response.StatusCode = status;
             context.Response.ContentLength64 = body.Length;
             context.Response.OutputStream.Write(body, 0, body.Length);
