@@ -96,22 +96,30 @@ namespace DrasaNia.Tests
             return condition();
         }
 
-        public bool WaitForWindow(string name, int seconds = 20)
+        public void WaitForWindow(string name, int seconds = 20)
         {
-            return WaitFor(() => Windows().Contains(name), seconds);
+            Xunit.Assert.True(WaitFor(() => Windows().Contains(name), seconds),
+                "no window " + name + " among " + string.Join(" | ", Windows()) + "\nlobby:\n" + File.ReadAllText(lobbyLog));
         }
 
-        /// <summary>The tray icon's text, from its tooltip window once the pointer has been over the icon.</summary>
+        /// <summary>The tray icon's text, from its newest tooltip window once the pointer has been over the icon.</summary>
         public string TrayText()
         {
-            string tip = Windows().FirstOrDefault(w => w.StartsWith("Players: "));
-            if (tip == null)
+            Func<string> tip = () => Regex.Matches(X("xwininfo", "-root -tree"), "^\\s*0x([0-9a-f]+) \"(Players: .*)\":", RegexOptions.Multiline)
+                .Cast<Match>().OrderBy(m => Convert.ToInt64(m.Groups[1].Value, 16)).Select(m => m.Groups[2].Value).LastOrDefault();
+            if (tip() == null)
             {
                 X("xdotool", "mousemove 500 300 sleep 0.3 mousemove 1010 755 sleep 0.3 mousemove 1011 756");
-                WaitFor(() => Windows().Any(w => w.StartsWith("Players: ")), 2);
-                tip = Windows().FirstOrDefault(w => w.StartsWith("Players: "));
+                WaitFor(() => tip() != null, 2);
             }
-            return tip;
+            return tip() ?? "";
+        }
+
+        /// <summary>Waits for the tray icon's text to start with the expected text.</summary>
+        public void WaitForTray(string expected, int seconds = 20)
+        {
+            string text = "";
+            Xunit.Assert.True(WaitFor(() => (text = TrayText()).StartsWith(expected), seconds), "tray text: " + text + "\nlobby:\n" + File.ReadAllText(lobbyLog));
         }
 
         /// <summary>Clicks the window of that name (a button or a radio button).</summary>

@@ -52,7 +52,7 @@ namespace DrasaNia.Tests
             using (ProgramRun run = new ProgramRun())
             {
                 run.Start(net.program);
-                Assert.True(run.WaitForWindow("Internal IP: 10.77.0.2"));
+                run.WaitForWindow("Internal IP: 10.77.0.2");
                 Assert.Contains("Gateway IP: 10.77.0.1", run.Windows());
                 Assert.Contains("External IP: 127.0.0.1", run.Windows());
                 run.Click("Yes");
@@ -73,9 +73,9 @@ namespace DrasaNia.Tests
                 Func<int> polls = () => File.ReadAllText(run.lobbyLog).Split('\n').Count(l => l.Contains("GET /drasania.php?a=2&b=127.0.0.1%7C8054%7CCommander -> 200"));
                 Assert.True(ProgramRun.WaitFor(() => polls() >= 2));
                 Assert.Contains("<name>Commander</name>", File.ReadAllText(Path.Combine(run.folder, "drasaNia.xml")));
-                Assert.StartsWith("Players: 1(", run.TrayText());
+                run.WaitForTray("Players: 1(");
                 new WebClient().DownloadString("http://127.0.0.1:8088/drasania.php?a=2&b=127.0.0.2|8054|bob");
-                Assert.True(ProgramRun.WaitFor(() => run.TrayText().StartsWith("Players: 2(")));
+                run.WaitForTray("Players: 2(");
             }
         }
 
@@ -89,7 +89,7 @@ namespace DrasaNia.Tests
                 File.WriteAllText(Path.Combine(serve, "version.txt"), "9.9.9.9\n");
                 File.WriteAllText(Path.Combine(serve, "DrasaNia.upd"), "the new program");
                 run.Start(serveDir: serve);
-                Assert.True(run.WaitForWindow("Update Complete"));
+                run.WaitForWindow("Update Complete");
                 run.Click("OK");
                 Assert.Equal(101, run.WaitForExit(20));
                 Assert.Equal("the new program", File.ReadAllText(Path.Combine(run.folder, "DrasaNia.exe")));
@@ -103,7 +103,7 @@ namespace DrasaNia.Tests
             using (ProgramRun run = new ProgramRun(xml => xml.Replace("<updateclienthost>http://127.0.0.1:8088/", "<updateclienthost>http://127.0.0.1:9/")))
             {
                 run.Start();
-                Assert.True(run.WaitForWindow("OK"));
+                run.WaitForWindow("OK");
                 run.Click("OK");
                 Assert.Equal(101, run.WaitForExit(20));
                 Assert.DoesNotContain("drasania.php", File.ReadAllText(run.lobbyLog));
@@ -117,7 +117,7 @@ namespace DrasaNia.Tests
             using (ProgramRun run = new ProgramRun())
             {
                 run.Start(net.program);
-                Assert.True(run.WaitForWindow("Internal IP: 10.77.0.2"));
+                run.WaitForWindow("Internal IP: 10.77.0.2");
                 net.Exec(net.peer, "curl -s http://10.77.0.2:8088/drasania.php?a=2&b=10.77.0.1|8054|bob");
                 string received = Path.Combine(run.folder, "received.bin");
                 using (Process peer = Process.Start("ip", "netns exec " + net.peer + " socat -u UDP-RECV:8054 OPEN:" + received + ",creat"))
@@ -147,17 +147,18 @@ namespace DrasaNia.Tests
             using (ProgramRun run = new ProgramRun(xml => xml.Replace("<debug>False</debug>", "<debug>True</debug>")))
             {
                 run.Start(net.program);
-                Assert.True(run.WaitForWindow("Internal IP: 10.77.0.2"));
+                run.WaitForWindow("Internal IP: 10.77.0.2");
                 net.Exec(net.peer, "curl -s http://10.77.0.2:8088/drasania.php?a=2&b=10.77.0.1|8054|bob");
-                Assert.True(ProgramRun.WaitFor(() => run.TrayText() == "Players: 2(0) Games: 0"));
+                run.WaitForTray("Players: 2(0) Games: 0");
                 string toProgram = "socat -u - UDP-SENDTO:10.77.0.2:8054";
-                net.Exec(net.peer, toProgram, game(5, 0x01, "alice<x"));
-                Assert.True(run.WaitForWindow("[N/A] alice has hosted a game"));
-                net.Exec(net.program, toProgram + ",bind=10.77.0.2", game(6, 0x02, "sevenc<alice"));
-                Assert.True(run.WaitForWindow("[INFO] user[sevenc] joined game[alice]"));
                 net.Exec(net.peer, toProgram, game(0, 0x00, ""));
-                Assert.True(ProgramRun.WaitFor(() => run.TrayText() == "Players: 2(1) Games: 1"));
-                Assert.True(ProgramRun.WaitFor(() => run.TrayText() == "Players: 2(1) Games: 0", 30));
+                run.WaitForTray("Players: 2(1) Games: 0");
+                net.Exec(net.peer, toProgram, game(5, 0x01, "alice<x"));
+                run.WaitForWindow("[N/A] alice has hosted a game");
+                run.WaitForTray("Players: 2(1) Games: 1");
+                net.Exec(net.program, toProgram + ",bind=10.77.0.2", game(6, 0x02, "sevenc<alice"));
+                run.WaitForWindow("[INFO] user[sevenc] joined game[alice]");
+                run.WaitForTray("Players: 2(1) Games: 0", 30);
             }
         }
     }
