@@ -525,6 +525,8 @@ namespace DrasaNia
         {   
             disconnect();
             Hide();
+            // the tray icon goes first: under Mono it is left to the finalizer otherwise, which hangs or crashes the exit
+            drasaNiaTray.Dispose();
             this.Dispose(true);
             System.Environment.Exit(1);            
         }

@@ -80,6 +80,26 @@ namespace DrasaNia.Tests
         }
 
         [Fact]
+        public void Double_clicking_the_tray_icon_disconnects_and_connects_and_Exit_ends_the_program()
+        {
+            using (ProgramRun run = new ProgramRun())
+            {
+                run.Start();
+                Func<int> polls = () => File.ReadAllText(run.lobbyLog).Split('\n').Count(l => l.Contains("GET /drasania.php"));
+                run.WaitForTray("Players: 1(");
+                run.X("xdotool", "mousemove 1005 750 sleep 0.3 mousemove 1010 755 sleep 0.3 click --repeat 2 --delay 80 1");
+                System.Threading.Thread.Sleep(1500);
+                int disconnected = polls();
+                System.Threading.Thread.Sleep(4000);
+                Assert.Equal(disconnected, polls());
+                run.X("xdotool", "mousemove 1005 750 sleep 0.3 mousemove 1010 755 sleep 0.3 click --repeat 2 --delay 80 1");
+                Assert.True(ProgramRun.WaitFor(() => polls() > disconnected + 1));
+                run.X("xdotool", "mousemove 1010 755 click 3 sleep 1.5 mousemove 826 741 click 1");
+                Assert.Equal(1, run.WaitForExit(20));
+            }
+        }
+
+        [Fact]
         public void A_new_version_on_the_server_replaces_the_program_and_ends_it_with_101()
         {
             using (ProgramRun run = new ProgramRun())
