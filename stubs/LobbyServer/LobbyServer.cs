@@ -41,6 +41,7 @@ static class LobbyServer
             int status = 200;
             byte[] body;
             string path = request.Url.AbsolutePath.TrimStart('/');
+            string file = Path.Combine(folder, Path.GetFileName(path));
             if (path == "ip")
             {
                 body = Encoding.ASCII.GetBytes(request.RemoteEndPoint.Address.ToString());
@@ -62,9 +63,9 @@ static class LobbyServer
                 }
                 body = Encoding.ASCII.GetBytes(string.Concat(players.Values.Select(p => "@" + p.Name + ":" + p.Ip + ":" + p.Port)));
             }
-            else if (path.Length > 0 && File.Exists(Path.Combine(folder, Path.GetFileName(path))))
+            else if (path.Length > 0 && File.Exists(file))
             {
-                body = File.ReadAllBytes(Path.Combine(folder, Path.GetFileName(path)));
+                body = File.ReadAllBytes(file);
             }
             else
             {
