@@ -244,7 +244,7 @@ namespace DrasaNia
             try
             {
                 myConnected = true;
-                drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "connected.ico");
+                onFormThread(delegate { drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "connected.ico"); });
                 while (myConnected)
                 {
                     //create string builder to hold request
@@ -276,14 +276,16 @@ namespace DrasaNia
                         if (!myReceiveRunning) {
                             myReceiveWorkerRun();
                         }
-                        drasaNiaTray.Text = "Players: " + myClientList.Count + "(" + myClientList.getActiveUsers() + ") Games: " + myServerList.Count; ;
+                        onFormThread(delegate { drasaNiaTray.Text = "Players: " + myClientList.Count + "(" + myClientList.getActiveUsers() + ") Games: " + myServerList.Count; });
 
                         Thread.Sleep(myXMLSettings.DRASANIA_USER_UPDATERATE);
                     }
                     else
                     {
-                        drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "disconnected.ico");
-                        drasaNiaTray.Text = "Disconnected!";
+                        onFormThread(delegate {
+                            drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "disconnected.ico");
+                            drasaNiaTray.Text = "Disconnected!";
+                        });
                         myConnected = false;
                     }
                 }
@@ -582,22 +584,20 @@ namespace DrasaNia
             }            
         }
         public void alert(string title, string text) {
-            // the tray's windows are drawn by the form's own thread: hand the work to it from the network threads
-            if (InvokeRequired)
-            {
-                BeginInvoke(new MethodInvoker(delegate { alert(title, text); }));
-                return;
-            }
-            drasaNiaTray.ShowBalloonTip(1500, title, text, ToolTipIcon.Info);
+            onFormThread(delegate { drasaNiaTray.ShowBalloonTip(1500, title, text, ToolTipIcon.Info); });
         }
         public void receiving() {
+            onFormThread(delegate {
+                drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "recieving.ico");
+                drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "connected.ico");
+            });
+        }
+        // the tray's windows are drawn by the form's own thread: the network threads hand their tray work to it
+        private void onFormThread(MethodInvoker work) {
             if (InvokeRequired)
-            {
-                BeginInvoke(new MethodInvoker(receiving));
-                return;
-            }
-            drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "recieving.ico");
-            drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "connected.ico");
+                BeginInvoke(work);
+            else
+                work();
         }
         
         
