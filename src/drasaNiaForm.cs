@@ -393,7 +393,7 @@ namespace DrasaNia
                                                 
                                                 int output = recvPacket.dataSender.IndexOf("<");
                                                 string name = recvPacket.dataSender.Substring(0, output);
-                                                string host = recvPacket.dataSender.Substring(output+1, recvPacket.dataSender.Length - output-1);
+                                                string host = recvPacket.dataSender.Substring(output+1, recvPacket.dataSender.Length - output-1).TrimEnd('\0');
                                                 debug(host+" "+name);
                                                 drasaNiaServer server = myServerList.getServer(host);
                                                 if(server != null){

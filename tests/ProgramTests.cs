@@ -176,8 +176,8 @@ namespace DrasaNia.Tests
                 net.Exec(net.peer, toProgram, game(5, 0x01, "alice<x"));
                 run.WaitForWindow("[N/A] alice has hosted a game");
                 run.WaitForTray("Players: 2(1) Games: 1");
-                net.Exec(net.program, toProgram + ",bind=10.77.0.2", game(6, 0x02, "sevenc<alice"));
-                run.WaitForWindow("[INFO] user[sevenc] joined game[alice]");
+                net.Exec(net.program, toProgram + ",bind=10.77.0.2", game(6, 0x02, "bob<alice"));
+                run.WaitForWindow("[INFO] user[bob] joined game[alice]");
                 run.WaitForTray("Players: 2(1) Games: 0", 30);
             }
         }
