@@ -33,9 +33,16 @@ if [ -z "${DISPLAY:-}" ]; then
   read -r display <&3
   export DISPLAY=:$display
   echo "display $DISPLAY"
-  trayer --edge bottom --align right --widthtype request > /dev/null 2>&1 &
-  pids+=($!)
-  for _ in $(seq 50); do xwininfo -name panel > /dev/null 2>&1 && break; sleep 0.2; done
+  # trayer at times cannot open a display that Xvfb has just announced: it is started again until its panel shows
+  for _ in $(seq 50); do
+    xwininfo -name panel > /dev/null 2>&1 && break
+    if [ -z "${tray:-}" ] || ! kill -0 "$tray" 2>/dev/null; then
+      trayer --edge bottom --align right --widthtype request > /dev/null 2>&1 &
+      tray=$!
+      pids+=($tray)
+    fi
+    sleep 0.2
+  done
   sleep 1
 fi
 cd "$out" || exit 1

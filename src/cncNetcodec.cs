@@ -29,7 +29,7 @@ namespace DrasaNia
 			/// The three type values differ only in their top bytes and distinguish client
 			/// broadcasts, server messages and replies.
 			/// </summary>
-			public static readonly int CLIENT_PACKET = 0x1123400;
+			public static readonly int CLIENT_PACKET = 0x1123401;
 			public static readonly int SERVER_PACKET = 0x123401;
 			public static readonly int REPLY_PACKET = 0x2123401;
 			/// <summary>

@@ -64,6 +64,8 @@ namespace DrasaNia
             initilizeVariables();
             initilizeObjects();
             initilizeComms();
+            // the network threads hand their tray work to the form's thread (onFormThread), which needs its handle
+            CreateHandle();
             connect();
         }     
 
@@ -133,7 +135,7 @@ namespace DrasaNia
            {
                myInternalAddress  = methods.getInternalIp();
                myInternalAdressInt = methods.IPAddressToInt(myInternalAddress.ToString());
-               myClientDetails = getExternalIp() + "|" + myXMLSettings.DRASANIA_USER_PORT + "|" + myXMLSettings.DRASANIA_USER_NAME;
+               myClientDetails = getExternalIp() + "|" + myXMLSettings.DRASANIA_USER_PORT + "|" + Uri.EscapeDataString(myXMLSettings.DRASANIA_USER_NAME);
                foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                {
                    System.Net.NetworkInformation.UnicastIPAddressInformationCollection ueaCollecion = nic.GetIPProperties().UnicastAddresses;
@@ -282,6 +284,7 @@ namespace DrasaNia
                     }
                     else
                     {
+                        serverResponse.Close();
                         onFormThread(delegate {
                             drasaNiaTray.Icon = new System.Drawing.Icon(GetType(), "disconnected.ico");
                             drasaNiaTray.Text = "Disconnected!";
@@ -703,9 +706,9 @@ namespace DrasaNia
 
         private void drasaNiaForm_Shown(object sender, EventArgs e)
         {
-            lblInternalIP.Text = "Internal IP: "+myInternalAddress.ToString();
-            lblExternalIP.Text = "External IP: " + myExternalAddress.ToString();
-            lblGatewayIP.Text = "Gateway IP: " + myGatewayAddress.ToString();
+            lblInternalIP.Text = "Internal IP: "+myInternalAddress;
+            lblExternalIP.Text = "External IP: " + myExternalAddress;
+            lblGatewayIP.Text = "Gateway IP: " + myGatewayAddress;
             tbxPath.Text = myXMLSettings.DRASANIA_USER_GAMEPATH;
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);                    
             
@@ -746,7 +749,11 @@ namespace DrasaNia
 
         private void btnOK_Click(object sender, EventArgs e)
         {            
-            myXMLSettings.DRASANIA_USER_GAMEPATH = '"' + tbxPath.Text + @"\C&C95.exe" + '"';
+            if (!tbxPath.Text.Equals(myXMLSettings.DRASANIA_USER_GAMEPATH))
+            {
+                myXMLSettings.DRASANIA_USER_GAMEPATH = '"' + tbxPath.Text + @"\C&C95.exe" + '"';
+                myGamePath = myXMLSettings.DRASANIA_USER_GAMEPATH;
+            }
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);        
             if (this.radStartupYes.Checked)
             {

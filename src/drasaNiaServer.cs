@@ -14,9 +14,9 @@ namespace DrasaNia
 		public drasaNiaServer(string name)
 		{
 			myName = name;
-			// Integer division drops the fraction first: an update rate of 2500 ms gives 2 * 5 =
-			// 10 ticks, and any rate under 1000 ms gives 0.
-			myKeepAliveDefault = ((drasaNiaForm.myXMLSettings.DRASANIA_USER_UPDATERATE / 1000) * 5);
+			// Five update periods in one-second ticks: an update rate of 2500 ms gives 12 ticks,
+			// 500 ms gives 2.
+			myKeepAliveDefault = ((drasaNiaForm.myXMLSettings.DRASANIA_USER_UPDATERATE * 5) / 1000);
 			myKeepAliveCurrent = myKeepAliveDefault;
 			// Each tick takes one off the counter; nothing here stops it at zero, so callers must
 			// read and reset it.
@@ -27,7 +27,7 @@ namespace DrasaNia
 
 		protected void myKeepAliveTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
-			myKeepAliveCurrent--;
+			System.Threading.Interlocked.Decrement(ref myKeepAliveCurrent);
 		}
 		
 		public void addUser(string name)
@@ -38,7 +38,7 @@ namespace DrasaNia
 
 		public void reset()
 		{
-			myKeepAliveCurrent = myKeepAliveDefault;
+			System.Threading.Interlocked.Exchange(ref myKeepAliveCurrent, myKeepAliveDefault);
 		}
 		
 		public void start()

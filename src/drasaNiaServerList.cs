@@ -26,11 +26,17 @@ namespace DrasaNia
                 while (true)
                 {
                     // Iterates over a snapshot so removing entries does not invalidate the
-                    // enumeration.
-                    foreach (drasaNiaServer serverEntry in this.ToArray())
+                    // enumeration; the list is locked against the receiving thread.
+                    lock (this)
                     {
-                        if (serverEntry.myKeepAliveCurrent < 0)
-                            this.Remove(serverEntry);
+                        foreach (drasaNiaServer serverEntry in this.ToArray())
+                        {
+                            if (serverEntry.myKeepAliveCurrent < 0)
+                            {
+                                serverEntry.stop();
+                                this.Remove(serverEntry);
+                            }
+                        }
                     }
 
                     System.Threading.Thread.Sleep(1000);
@@ -52,18 +58,21 @@ namespace DrasaNia
         {
             try
             {
-                foreach (drasaNiaServer server in this.ToArray())
+                lock (this)
                 {
-                    if (server.myName.Equals(serverName))
-                        return false;
-                }
+                    foreach (drasaNiaServer server in this.ToArray())
+                    {
+                        if (server.myName.Equals(serverName))
+                            return false;
+                    }
 
-                drasaNiaServer newServer = new drasaNiaServer(serverName);
-                // The server is started before it is added, so a failed start leaves the list
-                // unchanged.
-                newServer.start();
-                this.Add(newServer);
-                return true;
+                    drasaNiaServer newServer = new drasaNiaServer(serverName);
+                    // The server is started before it is added, so a failed start leaves the list
+                    // unchanged.
+                    newServer.start();
+                    this.Add(newServer);
+                    return true;
+                }
             }
             catch (System.Exception)
             {
@@ -77,12 +86,15 @@ namespace DrasaNia
             {
                 // Every entry with a matching name is stopped and removed; an exception stops the
                 // scan and is ignored.
-                foreach (drasaNiaServer server in this.ToArray())
+                lock (this)
                 {
-                    if (server.myName.Equals(serverName))
+                    foreach (drasaNiaServer server in this.ToArray())
                     {
-                        server.stop();
-                        this.Remove(server);
+                        if (server.myName.Equals(serverName))
+                        {
+                            server.stop();
+                            this.Remove(server);
+                        }
                     }
                 }
             }
@@ -93,10 +105,13 @@ namespace DrasaNia
 
         public drasaNiaServer getServer(string serverName)
         {
-            foreach (drasaNiaServer server in this.ToArray())
+            lock (this)
             {
-                if (server.myName.Equals(serverName))
-                    return server;
+                foreach (drasaNiaServer server in this.ToArray())
+                {
+                    if (server.myName.Equals(serverName))
+                        return server;
+                }
             }
 
             return null;
@@ -104,10 +119,13 @@ namespace DrasaNia
 
         public bool serverExists(string serverName)
         {
-            foreach (drasaNiaServer server in this.ToArray())
+            lock (this)
             {
-                if (server.myName.Equals(serverName))
-                    return true;
+                foreach (drasaNiaServer server in this.ToArray())
+                {
+                    if (server.myName.Equals(serverName))
+                        return true;
+                }
             }
 
             return false;

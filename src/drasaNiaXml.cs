@@ -34,9 +34,7 @@ namespace DrasaNia
 			// The section must already exist, or SelectSingleNode returns null and AppendChild
 			// throws.
 			myDocumentElement.SelectSingleNode("/drasaNia/" + section).AppendChild(newElement);
-			// With duplicate names this selects the first match, which may not be the element just
-			// appended.
-			myDocumentElement.SelectSingleNode("/drasaNia/" + section + "/" + param).InnerText = value;
+			newElement.InnerText = value;
 		}
 
 		public void addXmlElement(string section, string param)
@@ -58,9 +56,8 @@ namespace DrasaNia
 
 		public bool checkXmlElement(string section)
 		{
-			// GetElementsByTagName returns an empty list rather than null, so this always returns
-			// true.
-			if (myDocumentElement.GetElementsByTagName(section) == null)
+			// GetElementsByTagName returns an empty list, never null, for a missing section.
+			if (myDocumentElement.GetElementsByTagName(section).Count == 0)
 			{
 				return false;
 			}

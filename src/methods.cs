@@ -92,7 +92,7 @@ namespace DrasaNia
             // Each ushort holds two bytes in machine order, so 4 bytes give 2 values.
             int size = b.Length / 2;
             if (b.Length % 2 != 0)
-                size = b.Length + 2;
+                size = b.Length / 2 + 1;
 
             ushort[] us = new ushort[size];
             // BlockCopy counts in bytes, so b.Length bytes fill the first b.Length / 2 values plus
@@ -134,9 +134,8 @@ namespace DrasaNia
                 if ((bool)ni["IPEnabled"])
                 {
                     string[] ips = (string[])ni["IPAddress"];
-                    // When the first address starts with "5" the second is used; this needs at
-                    // least two entries, or indexing throws.
-                    if (ips[0].StartsWith("5"))
+                    // When the first address starts with "5" the second is used, if there is one.
+                    if (ips[0].StartsWith("5") && ips.Length > 1)
                         tar = IPAddress.Parse(ips[1]);
                     else
                         tar = IPAddress.Parse(ips[0]);

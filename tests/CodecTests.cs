@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Xunit;
@@ -31,6 +32,7 @@ namespace DrasaNia.Tests
         {
             byte[] ping = new broadCastOne(7).getBytes();
             Assert.Equal(66, ping.Length);
+            Assert.Equal(new byte[] { 0x01, 0x34, 0x12, 0x01 }, ping.Take(4));
             broadCastOne read = new broadCastOne(ping);
             Assert.Equal(CLIENT_PACKET, read.packetType);
             Assert.Equal(7, read.packetNumber);
@@ -113,6 +115,7 @@ namespace DrasaNia.Tests
             for (int i = 12; i < 24; i++) b[i] = 1;
             Assert.Equal(8 + 2 * 2, methods.getHashCode(b));
             Assert.Equal(new ushort[] { 0x0201, 0x0403 }, methods.getUshortArray(new byte[] { 1, 2, 3, 4 }));
+            Assert.Equal(new ushort[] { 0x0201, 0x0403, 0x0005 }, methods.getUshortArray(new byte[] { 1, 2, 3, 4, 5 }));
         }
 
         [Fact]

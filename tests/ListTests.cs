@@ -45,14 +45,14 @@ namespace DrasaNia.Tests
             Assert.False(games.addServer("alice"));
             Assert.True(games.serverExists("alice"));
             drasaNiaServer game = games.getServer("alice");
-            Assert.Equal(10, game.myKeepAliveDefault);
+            Assert.Equal(12, game.myKeepAliveDefault);
             game.addUser("bob");
             game.addUser("bob");
             Assert.Equal(new object[] { "bob" }, game.myUsers.ToArray());
             Thread.Sleep(2200);
-            Assert.True(game.myKeepAliveCurrent < 10);
+            Assert.True(game.myKeepAliveCurrent < 12);
             game.reset();
-            Assert.Equal(10, game.myKeepAliveCurrent);
+            Assert.Equal(12, game.myKeepAliveCurrent);
             game.myKeepAliveCurrent = -1;
             Thread.Sleep(2200);
             Assert.Null(games.getServer("alice"));

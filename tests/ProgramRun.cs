@@ -26,7 +26,7 @@ namespace DrasaNia.Tests
             File.WriteAllText(Path.Combine(folder, "drasaNia.xml"), settings == null ? xml : settings(xml));
         }
 
-        public void Start(string netns = null, string serveDir = null)
+        public void Start(string netns = null, string serveDir = null, string home = null)
         {
             ProcessStartInfo info = new ProcessStartInfo(netns == null ? "bash" : "ip",
                 (netns == null ? "" : "netns exec " + netns + " bash ") + Path.Combine(GameTests.repo, "start.sh"));
@@ -39,6 +39,8 @@ namespace DrasaNia.Tests
             info.EnvironmentVariables["LOBBY_ADDRESS"] = netns == null ? "127.0.0.1" : "*";
             if (serveDir != null)
                 info.EnvironmentVariables["SERVE_DIR"] = serveDir;
+            if (home != null)
+                info.EnvironmentVariables["HOME"] = home;
             process = Process.Start(info);
             System.Text.StringBuilder errors = new System.Text.StringBuilder();
             process.ErrorDataReceived += (s, e) => errors.AppendLine(e.Data);
@@ -122,12 +124,29 @@ namespace DrasaNia.Tests
             Xunit.Assert.True(WaitFor(() => (text = TrayText()).StartsWith(expected), seconds), "tray text: " + text + "\nlobby:\n" + File.ReadAllText(lobbyLog));
         }
 
-        /// <summary>Clicks the window of that name (a button or a radio button).</summary>
-        public void Click(string name)
+        /// <summary>The ids of the visible windows of that name, one a line.</summary>
+        public string Visible(string name)
+        {
+            return X("xdotool", "search --onlyvisible --name \"^" + name + "$\"").Trim();
+        }
+
+        /// <summary>Clicks the window of that name (a button or a radio button), or a point relative to it.</summary>
+        public void Click(string name, int x = 8, int y = 8)
         {
             // the newest window of that name: Mono leaves the form's first window behind when it recreates it
-            string id = X("xdotool", "search --onlyvisible --name \"^" + name + "$\"").Split('\n').Where(w => w != "").OrderBy(long.Parse).Last();
-            X("xdotool", "mousemove --window " + id + " 8 8 click 1");
+            string id = Visible(name).Split('\n').OrderBy(long.Parse).Last();
+            X("xdotool", "mousemove --window " + id + " " + x + " " + y + " click 1");
+        }
+
+        /// <summary>Clicks until the click shows: Mono at times loses a click on a form just shown or just left by a dialog.</summary>
+        public void ClickUntil(Action click, Func<bool> done)
+        {
+            for (int i = 0; i < 3 && !done(); i++)
+            {
+                click();
+                WaitFor(done, 3);
+            }
+            Xunit.Assert.True(done());
         }
 
         public int WaitForExit(int seconds)

@@ -48,8 +48,9 @@ namespace DrasaNia.Tests
         [Fact]
         public void Start_fills_the_options_form_and_OK_keeps_the_start_with_the_system_choice()
         {
+            string gamepath = "<gamepath>\"C:\\Games\\C&amp;C95.exe\"</gamepath>";
             using (Network net = new Network())
-            using (ProgramRun run = new ProgramRun())
+            using (ProgramRun run = new ProgramRun(xml => xml.Replace("<gamepath></gamepath>", gamepath)))
             {
                 run.Start(net.program);
                 run.WaitForWindow("Internal IP: 10.77.0.2");
@@ -60,6 +61,30 @@ namespace DrasaNia.Tests
                 string values = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/run/values.xml");
                 Assert.True(ProgramRun.WaitFor(() => File.Exists(values) && File.ReadAllText(values).Contains(Path.Combine(run.folder, "DrasaNia.exe"))));
                 Assert.True(ProgramRun.WaitFor(() => run.X("xdotool", "search --onlyvisible --name \"^Internal IP: 10.77.0.2$\"").Trim() == ""));
+                Assert.Contains(gamepath, File.ReadAllText(Path.Combine(run.folder, "drasaNia.xml")));
+            }
+        }
+
+        [Fact]
+        public void Options_without_the_addresses_set_the_game_folder_that_Launch_then_starts()
+        {
+            using (GameTests old = new GameTests())
+            using (GameTests chosen = new GameTests())
+            using (ProgramRun run = new ProgramRun(xml => xml.Replace("<gamepath></gamepath>", "<gamepath>\"" + old.folder + "\\C&amp;C95.exe\"</gamepath>")
+                .Replace("<externalip>http://127.0.0.1:8088/", "<externalip>http://127.0.0.1:9/")))
+            {
+                run.Start(home: chosen.folder);
+                run.WaitForWindow("External IP: ");
+                Assert.Contains("Gateway IP: ", run.Windows());
+                // the path box lies under its label; entering it opens the folder browser, whose "Personal" is the home folder
+                run.ClickUntil(() => run.Click("C&&C95 Path:", 100, 27), () => run.Visible("Browse For Folder") != "");
+                run.X("xdotool", "mousemove --window " + run.Visible("Browse For Folder") + " 100 87 click 1");
+                run.ClickUntil(() => run.Click("OK"), () => run.Visible("Browse For Folder") == "");
+                run.ClickUntil(() => run.Click("OK"), () => run.Visible("OK") == "");
+                Assert.Contains("<gamepath>\"" + chosen.folder + "\\C&amp;C95.exe\"</gamepath>", File.ReadAllText(Path.Combine(run.folder, "drasaNia.xml")));
+                run.X("xdotool", "mousemove 1010 755 click 3 sleep 1.5 mousemove 865 617 click 1");
+                Assert.True(ProgramRun.WaitFor(() => File.Exists(Path.Combine(chosen.folder, "launched.txt"))));
+                Assert.False(File.Exists(Path.Combine(old.folder, "launched.txt")));
             }
         }
 

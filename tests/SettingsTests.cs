@@ -68,7 +68,8 @@ namespace DrasaNia.Tests
             settings.addXmlElement("user", "clan");
             Assert.True(settings.checkXmlElement("user", "nick"));
             Assert.True(settings.checkXmlElement("user", "clan"));
-            Assert.True(settings.checkXmlElement("nosuchsection"));
+            Assert.True(settings.checkXmlElement("user"));
+            Assert.False(settings.checkXmlElement("nosuchsection"));
             Assert.Throws<NullReferenceException>(() => settings.addXmlElement("nosuchsection", "nick"));
             settings.DRASANIA_USER_DEBUG = false;
             Assert.Contains("<nick>bob</nick>", File.ReadAllText("drasaNia.xml"));
