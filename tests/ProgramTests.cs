@@ -60,7 +60,7 @@ namespace DrasaNia.Tests
                 run.Click("OK");
                 string values = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/run/values.xml");
                 Assert.True(ProgramRun.WaitFor(() => File.Exists(values) && File.ReadAllText(values).Contains(Path.Combine(run.folder, "DrasaNia.exe"))));
-                Assert.True(ProgramRun.WaitFor(() => run.X("xdotool", "search --onlyvisible --name \"^Internal IP: 10.77.0.2$\"").Trim() == ""));
+                Assert.True(ProgramRun.WaitFor(() => run.Visible("Internal IP: 10.77.0.2") == ""));
                 Assert.Contains(gamepath, File.ReadAllText(Path.Combine(run.folder, "drasaNia.xml")));
             }
         }
