@@ -209,8 +209,7 @@ namespace DrasaNia
 					byte l = this.getByte();
 					byte[] bytes = packetReader.ReadBytes(Convert.ToInt32(l));
 					string s = Encoding.ASCII.GetString(bytes);
-					pString p = new pString(l, s);
-					return p;
+					return new pString(l, s);
 				}
 				
 				/// <summary>
@@ -597,7 +596,7 @@ namespace DrasaNia
 						public short packetPort;	
 						public short packetHeaderEnd;
 						public byte packetDataId;
-						public byte[] packerDataName;
+						public byte[] packetDataName;
 					
 				     public broadCastTwo(byte[] packet)
 				     {
@@ -611,7 +610,7 @@ namespace DrasaNia
 							packetPort = broadCastTwoReader.ReadInt16();	
 							packetHeaderEnd = broadCastTwoReader.ReadInt16();	
 							packetDataId = broadCastTwoReader.ReadByte();
-							packerDataName = broadCastTwoReader.ReadBytes(11);
+							packetDataName = broadCastTwoReader.ReadBytes(11);
 				     }			
 				}
 
@@ -625,7 +624,7 @@ namespace DrasaNia
 					public short packetPort;	
 					public short packetHeaderEnd;
 					public byte packetDataId;
-					public byte[] packerDataName;
+					public byte[] packetDataName;
 					public string packetDataNameString;
 					public byte packetDataSide, packetDataColour;
 					
@@ -643,8 +642,8 @@ namespace DrasaNia
 						packetPort = joinRequestReader.ReadInt16();	
 						packetHeaderEnd = joinRequestReader.ReadInt16();	
 						packetDataId = joinRequestReader.ReadByte();
-						packerDataName = joinRequestReader.ReadBytes(11);
-						packetDataNameString = System.Text.Encoding.ASCII.GetString(this.packerDataName);
+						packetDataName = joinRequestReader.ReadBytes(11);
+						packetDataNameString = System.Text.Encoding.ASCII.GetString(this.packetDataName);
 						// This byte between the name and the side is read and discarded to keep
 						// the offsets aligned.
 						joinRequestReader.ReadByte();
@@ -748,10 +747,10 @@ namespace DrasaNia
 					/// 12 bytes. They are added in host byte order, so callers supply values
 					/// already in network order.
 					/// </summary>
-					public natPmpPacket(byte v, byte oCe, ushort r, ushort iPort, ushort ePort, uint d)
+					public natPmpPacket(byte v, byte op, ushort r, ushort iPort, ushort ePort, uint d)
 					{
 						this.addByte(v);
-						this.addByte(oCe);
+						this.addByte(op);
 						this.addUShort(r);
 						this.addUShort(iPort);
 						this.addUShort(ePort);
@@ -847,7 +846,7 @@ namespace DrasaNia
 					{
 						packetType = packets.SERVER_PACKET;
 						packetNumber = number;
-						packetSource = (int)0x00;
+						packetSource = 0x00;
 						packetDestination = dst;
 						// Only the port is converted to network byte order. The other ints are
 						// marshalled in host order.
@@ -857,18 +856,18 @@ namespace DrasaNia
 						dataName = name;
 						// The compat flag only chooses between two values of this two-byte field.
 						if (compat) {
-							dataPadOne = (short)0x167;							
+							dataPadOne = 0x167;							
 						} else {
-							dataPadOne = (short)0x267;
+							dataPadOne = 0x267;
 						}
-						dataPadTwo = (uint)0xED000000;
-						dataPadThree = (int)0x07;
-						dataPadFour = (int)0x1A980000;
-						dataPadFive = (int)0x1A680054;
-						dataPadSix = (int)0x1A980054;
-						dataPadSeven = (uint)0xEDCC0054;
-						dataPadEight = (int)0x1AA60007;
-						dataPadNine = (uint)0xDC780054;
+						dataPadTwo = 0xED000000;
+						dataPadThree = 0x07;
+						dataPadFour = 0x1A980000;
+						dataPadFive = 0x1A680054;
+						dataPadSix = 0x1A980054;
+						dataPadSeven = 0xEDCC0054;
+						dataPadEight = 0x1AA60007;
+						dataPadNine = 0xDC780054;
 					}
 				}
 
@@ -909,38 +908,38 @@ namespace DrasaNia
 						packetInfoEnd = packets.INFO_END;
 						dataId = 0x03;
 						dataName = name;
-						dataPadOne = (byte)0x00;
+						dataPadOne = 0x00;
 						dataSide = side;
 						dataColour = colour;
-						dataPadThree = (int)0x9C97;
-						dataPadFour = (int)0x1A980000;
-						dataPadFive = (int)0x1A680054;
-						dataPadSix = (int)0x1A980054;
-						dataPadSeven = (uint)0xEDCC0054;
-						dataPadEight = (int)0x1AA60007;
-						dataPadNine = (uint)0xDC780054;
+						dataPadThree = 0x9C97;
+						dataPadFour = 0x1A980000;
+						dataPadFive = 0x1A680054;
+						dataPadSix = 0x1A980054;
+						dataPadSeven = 0xEDCC0054;
+						dataPadEight = 0x1AA60007;
+						dataPadNine = 0xDC780054;
 					}
 					
 					public broadCastReplyTwo(int number, int dst, short port, string name, byte side, int colour)
 					{
 						packetType = packets.SERVER_PACKET;
 						packetNumber = number;
-						packetSource = (int)0x00;
+						packetSource = 0x00;
 						packetDestination = dst;
 						packetPort = IPAddress.HostToNetworkOrder(port);
 						packetInfoEnd = packets.INFO_END;
 						dataId = 0x03;
 						dataName = name;
-						dataPadOne = (byte)0x00;
+						dataPadOne = 0x00;
 						dataSide = side;
 						dataColour = colour;
-						dataPadThree = (int)0x9C97;
-						dataPadFour = (int)0x1A980000;
-						dataPadFive = (int)0x1A680054;
-						dataPadSix = (int)0x1A980054;
-						dataPadSeven = (uint)0xEDCC0054;
-						dataPadEight = (int)0x1AA60007;
-						dataPadNine = (uint)0xDC780054;
+						dataPadThree = 0x9C97;
+						dataPadFour = 0x1A980000;
+						dataPadFive = 0x1A680054;
+						dataPadSix = 0x1A980054;
+						dataPadSeven = 0xEDCC0054;
+						dataPadEight = 0x1AA60007;
+						dataPadNine = 0xDC780054;
 					}
 				}
 
@@ -967,13 +966,13 @@ namespace DrasaNia
 					{
 						packetType = packets.SERVER_PACKET;
 						packetNumber = number;
-						packetSource = (int)0x00;
+						packetSource = 0x00;
 						packetDestination = dst;
 						packetPort = IPAddress.HostToNetworkOrder(port);
 						packetInfoEnd = packets.INFO_END;
 						dataId = 0x05;
 						dataName = name;
-						dataPadOne = (byte)0x00;
+						dataPadOne = 0x00;
 						dataSide = side;
 						dataColour = colour;
 					}
@@ -1009,23 +1008,23 @@ namespace DrasaNia
 					{
 						packetType = packets.SERVER_PACKET;
 						packetNumber = number;
-						packetSource = (int)0x00;
+						packetSource = 0x00;
 						packetDestination = dst;
 						packetPort = IPAddress.HostToNetworkOrder(port);
 						packetInfoEnd = packets.INFO_END;
 						dataId = 0x07;
-						dataPadOne = (long)0x00;
-						dataPadTwo = (int)0x00;
+						dataPadOne = 0x00;
+						dataPadTwo = 0x00;
 						gameScenario = scenario;
 						gameCredits = credits;
-						gameMode = (int)0x00;
+						gameMode = 0x00;
 						gameTechLevel = tech;
 						gameUnitCount = units;
 						gameUniqueID = 0x93E;
 						gameStaticOne = 0x21;
-						gameCtfEnable = (byte)0x00;
+						gameCtfEnable = 0x00;
 						gameTiberium = 0x20;
-						gameSettingsEnd = (short)0x242;
+						gameSettingsEnd = 0x242;
 						// gameMode is a bit set: ai 8, crates 4, tiberium 2, bases 1. For example,
 						// all four on gives 0x0F and only bases and crates gives 0x05. The ctf
 						// flag does not touch gameMode.
@@ -1068,7 +1067,7 @@ namespace DrasaNia
 					{
 						packetType = packets.SERVER_PACKET;
 						packetNumber = number;
-						packetSource = (int)0x00;
+						packetSource = 0x00;
 						packetDestination = dst;
 						// The port is stored as given, with no byte-order conversion, so the
 						// caller passes it already in wire order. confirmationPacket does the
@@ -1076,9 +1075,9 @@ namespace DrasaNia
 						packetPort = port;
 						packetInfoEnd = packets.INFO_END;
 						dataId = 0x09;
-						dataPadOne = (byte)0x00;
-						dataPadTwo = (int)0x00;
-						dataPadThree = (int)0x00;
+						dataPadOne = 0x00;
+						dataPadTwo = 0x00;
+						dataPadThree = 0x00;
 						// The player count goes on the wire in network byte order, while the other
 						// ints here stay in host order.
 						dataLaunch = IPAddress.HostToNetworkOrder(playerCount);
@@ -1110,10 +1109,9 @@ namespace DrasaNia
 					
 					public chat(int dst, short port, string sender, string message)
 					{
-						// Same value as packets.SERVER_PACKET, written as a literal.
-						packetType = 0x123401;
-						packetNumber = (int)0x00;
-						packetSource = (int)0x00;
+						packetType = packets.SERVER_PACKET;
+						packetNumber = 0x00;
+						packetSource = 0x00;
 						// Unlike most builders, this one also converts the destination to network
 						// byte order, not just the port.
 						packetDestination = IPAddress.HostToNetworkOrder(dst);
@@ -1122,7 +1120,7 @@ namespace DrasaNia
 						dataId = 0x0A;
 						dataSender = sender;
 						dataMessage = message;
-						dataPart = (ushort)0xFACE;
+						dataPart = 0xFACE;
 						// The message must have at least two characters, or indexing message[1]
 						// throws. Its first two characters are repeated in this fixed
 						// two-character field.
@@ -1156,7 +1154,7 @@ namespace DrasaNia
 					{
 						packetType = packets.SERVER_PACKET;
 						packetNumber = number;
-						packetSource = (int)0x00;
+						packetSource = 0x00;
 						packetDestination = dst;
 						packetPort = IPAddress.HostToNetworkOrder(port);
 						packetInfoEnd = packets.INFO_END;
