@@ -27,8 +27,8 @@ namespace DrasaNia
             this.myIPString = ip;
             this.myIPint = methods.IPAddressToInt(ip);
             this.myPort = System.UInt16.Parse(port);
-            this.myIPEndPoint = new System.Net.IPEndPoint(this.myIPAddress, (int)this.myPort);
-            this.myEndPoint = (System.Net.EndPoint)this.myIPEndPoint;
+            this.myIPEndPoint = new System.Net.IPEndPoint(this.myIPAddress, this.myPort);
+            this.myEndPoint = this.myIPEndPoint;
             this.isActive = false;
             this.myKeepAlive = 5;
         }
@@ -39,8 +39,8 @@ namespace DrasaNia
         public void changeClientPort(System.UInt16 p)
         {
             myPort = p;
-            this.myIPEndPoint = new System.Net.IPEndPoint(this.myIPAddress, (int)p);
-            this.myEndPoint = (System.Net.EndPoint)this.myIPEndPoint;
+            this.myIPEndPoint = new System.Net.IPEndPoint(this.myIPAddress, p);
+            this.myEndPoint = this.myIPEndPoint;
         }
 
         public void resetKeepAlive()

@@ -38,8 +38,8 @@ namespace DrasaNia
 					{
                         // Entries look like "a:ip:c"; an entry with fewer than two fields throws
                         // and ends the update part way.
-                        string[] lines = buff.Split(':');
-                        if (client.myIPString.Equals(lines[1]))
+                        string[] fields = buff.Split(':');
+                        if (client.myIPString.Equals(fields[1]))
                         {
                             client.resetKeepAlive();
                         }
@@ -47,13 +47,13 @@ namespace DrasaNia
 				}
 				foreach (string buff in buffers)
 				{
-					string[] client = buff.Split(':');
-				    drasaNiaClient temp = new drasaNiaClient(client[0], client[1], client[2]);
+					string[] fields = buff.Split(':');
+				    drasaNiaClient newClient = new drasaNiaClient(fields[0], fields[1], fields[2]);
 					// Clients are matched by IP string only, so a known IP keeps its old entry
 					// even if the other fields change.
-					if (!userExists(temp))
+					if (!userExists(newClient))
 					{
-						this.Add(temp);
+						this.Add(newClient);
 					}
 				}
 			}

@@ -16,7 +16,7 @@ namespace DrasaNia
 			mySendingSocket = ss;
 			myRecievingSocket = rs;
 			myBuffer = new byte[bufferSize];
-			myEndPoint = (EndPoint) iep;
+			myEndPoint = iep;
 		}
 
 		public void resetBuffer()

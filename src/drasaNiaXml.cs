@@ -71,10 +71,9 @@ namespace DrasaNia
 		{
 			get
 			{
-				string returnValue = null;
 				// The name is capped at 11 characters when read; the setter stores and saves any
 				// length.
-				returnValue = myDocumentElement.SelectSingleNode("/drasaNia/user/name").InnerText;
+				string returnValue = myDocumentElement.SelectSingleNode("/drasaNia/user/name").InnerText;
 				// sicher gehen, dass Name nicht länger als 11 Zeichen!
 				if (returnValue.Length < 12)
 				{
@@ -98,8 +97,7 @@ namespace DrasaNia
 		{
 			get
 			{
-				string returnValue;
-				returnValue = myDocumentElement.SelectSingleNode("/drasaNia/user/password").InnerText;
+				string returnValue = myDocumentElement.SelectSingleNode("/drasaNia/user/password").InnerText;
 				// sicher gehen, dass Passwort nicht länger als 11 Zeichen!
 				if (returnValue.Length < 12)
 				{
@@ -152,7 +150,7 @@ namespace DrasaNia
 			}
 			set
 			{
-				myDocumentElement.SelectSingleNode("/drasaNia/user/externalip").InnerText = value.ToString();
+				myDocumentElement.SelectSingleNode("/drasaNia/user/externalip").InnerText = value;
 				myDocument.Save(myDocumentName);
 			}
 		}

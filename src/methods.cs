@@ -126,29 +126,28 @@ namespace DrasaNia
         public static IPAddress getInternalIp()
         {
             ManagementClass configuredConnections = new ManagementClass("Win32_NetworkAdapterConfiguration");
-            ManagementObjectCollection neti = configuredConnections.GetInstances();
-            IPAddress output = IPAddress.None;
-            IPAddress tar;
-            foreach (ManagementObject ni in neti)
+            ManagementObjectCollection adapters = configuredConnections.GetInstances();
+            IPAddress address;
+            foreach (ManagementObject adapter in adapters)
             {
-                if ((bool)ni["IPEnabled"])
+                if ((bool)adapter["IPEnabled"])
                 {
-                    string[] ips = (string[])ni["IPAddress"];
+                    string[] ips = (string[])adapter["IPAddress"];
                     // When the first address starts with "5" the second is used, if there is one.
                     if (ips[0].StartsWith("5") && ips.Length > 1)
-                        tar = IPAddress.Parse(ips[1]);
+                        address = IPAddress.Parse(ips[1]);
                     else
-                        tar = IPAddress.Parse(ips[0]);
+                        address = IPAddress.Parse(ips[0]);
                     // Only an IPv4, non-loopback address on an adapter with a default gateway is
                     // returned; otherwise IPAddress.None.
-                    if (ni["DefaultIPGateway"] != null && tar.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !IPAddress.IsLoopback(tar))
+                    if (adapter["DefaultIPGateway"] != null && address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !IPAddress.IsLoopback(address))
                     {
-                        return tar;
+                        return address;
                     }
                 }
-                ni.Dispose();
+                adapter.Dispose();
             }
-            return output;
+            return IPAddress.None;
         }
 
         public static ushort htnus(ushort us)
@@ -168,8 +167,7 @@ namespace DrasaNia
         public static byte[] getChatMessage(int dst, short port, string sender, string message)
         {
             cncNetcodec.packets.encode.chat ch = new cncNetcodec.packets.encode.chat(dst, port, sender, message);
-            byte[] packet = RawSerialize(ch);
-            return packet;
+            return RawSerialize(ch);
         }
         /// <summary>
         /// Computes a UDP checksum for a given UDP datagram
@@ -195,7 +193,6 @@ namespace DrasaNia
             ushort proto_udp = 17; // assigned numbers RFC 1700
             /// The checksum field is the 16 bit one's complement of the one's complement sum of a pseudo header of information from the IP header, the UDP header, and the data, padded as needed with
             /// zero octets at the end to make a multiple of two octets.
-            ushort checksum = 0;
             ushort terminator = 0x0//needed for if the buffer has an odd number of bytes
 ;
             // An odd length gets one zero pad byte written into buffer at index udpLength, so
@@ -238,8 +235,7 @@ namespace DrasaNia
             }
             // Only the low 16 bits of the complement are kept by the cast.
             sum = ~sum;
-            checksum = (ushort)sum;
-            return (ushort)checksum;
+            return (ushort)sum;
         }
 
         /// <summary>
