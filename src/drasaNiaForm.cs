@@ -138,10 +138,10 @@ namespace DrasaNia
                myClientDetails = getExternalIp() + "|" + myXMLSettings.DRASANIA_USER_PORT + "|" + Uri.EscapeDataString(myXMLSettings.DRASANIA_USER_NAME);
                foreach (System.Net.NetworkInformation.NetworkInterface nic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                {
-                   System.Net.NetworkInformation.UnicastIPAddressInformationCollection ueaCollecion = nic.GetIPProperties().UnicastAddresses;
-                   foreach (System.Net.NetworkInformation.UnicastIPAddressInformation uea in ueaCollecion)
+                   System.Net.NetworkInformation.UnicastIPAddressInformationCollection unicastAddresses = nic.GetIPProperties().UnicastAddresses;
+                   foreach (System.Net.NetworkInformation.UnicastIPAddressInformation unicastAddress in unicastAddresses)
                    {
-                       if (myInternalAddress.Equals(uea.Address))
+                       if (myInternalAddress.Equals(unicastAddress.Address))
                        {
                            myGatewayAddress = nic.GetIPProperties().GatewayAddresses[0].Address;
                        }
@@ -332,7 +332,7 @@ namespace DrasaNia
 
                 if (myReceiveRunning)
                 {
-                    if (myAsyncMessage.myBuffer[29].Equals(0x34) && myAsyncMessage.myBuffer[30].Equals(0x12))
+                    if (methods.isCnCPacket(myAsyncMessage.myBuffer))
                     {
                         receiving();
                         cncNetcodec.packets.decode.rawCncPacket recvPacket = new rawCncPacket(myAsyncMessage.myBuffer);
@@ -356,18 +356,18 @@ namespace DrasaNia
                                             cncData myAnnouncePacket = new cncData(myAsyncMessage.myBuffer, methods.htnus(recvPacket.UDPLength));
                                             foreach (drasaNiaClient currClient in myClientList.ToArray())
                                             {
-                                                Socket sendPacket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                                                sendPacket.SendTo(myAnnouncePacket.packetData, currClient.myIPEndPoint);
-                                                sendPacket.Close();
+                                                Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                                                sendSocket.SendTo(myAnnouncePacket.packetData, currClient.myIPEndPoint);
+                                                sendSocket.Close();
                                             }
                                             break;
                                         case 0x02://GAME_OPTIONS
                                             cncData myOptionsPacket = new cncData(myAsyncMessage.myBuffer, methods.htnus(recvPacket.UDPLength));
                                             foreach (drasaNiaClient currClient in myClientList.ToArray())
                                             {
-                                                Socket sendPacket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                                                sendPacket.SendTo(myOptionsPacket.packetData, currClient.myIPEndPoint);
-                                                sendPacket.Close();
+                                                Socket sendSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                                                sendSocket.SendTo(myOptionsPacket.packetData, currClient.myIPEndPoint);
+                                                sendSocket.Close();
                                             }
 
 
@@ -394,9 +394,9 @@ namespace DrasaNia
                                             if (recvPacket.IPSrcAddr.Equals(myInternalAdressInt))
                                             {
                                                 
-                                                int output = recvPacket.dataSender.IndexOf("<");
-                                                string name = recvPacket.dataSender.Substring(0, output);
-                                                string host = recvPacket.dataSender.Substring(output+1, recvPacket.dataSender.Length - output-1).TrimEnd('\0');
+                                                int separator = recvPacket.dataSender.IndexOf("<");
+                                                string name = recvPacket.dataSender.Substring(0, separator);
+                                                string host = recvPacket.dataSender.Substring(separator+1, recvPacket.dataSender.Length - separator-1).TrimEnd('\0');
                                                 debug(host+" "+name);
                                                 drasaNiaServer server = myServerList.getServer(host);
                                                 if(server != null){
@@ -540,8 +540,7 @@ namespace DrasaNia
         public static string getIpFromInt(int i)
         {
             IPAddress ip = new IPAddress(BitConverter.GetBytes(i));
-            string address = ip.ToString();
-            return address;
+            return ip.ToString();
         }        
         public static string getCountryOfIP(int ip)
         {
@@ -549,11 +548,8 @@ namespace DrasaNia
             {
                 if (myUseGeoLocation)
                 {
-                    string address = "Unkown";
                     IPAddress newIP = new IPAddress(BitConverter.GetBytes(ip));
-                    address = newIP.ToString();
-                    IPAddress ipa = IPAddress.Parse(address);
-                    return "[" + myCountryLookup.lookupCountryName(ipa.ToString()) + "] ";
+                    return "[" + myCountryLookup.lookupCountryName(newIP.ToString()) + "] ";
                 }
                 else
                 {
@@ -660,8 +656,8 @@ namespace DrasaNia
 
         private void drasaNiaMenu_Opened(object sender, EventArgs e)
         {
-            ToolStripItem[] childMoveBtn = drasaNiaMenu.Items.Find("Forward", true);
-            childMoveBtn[0].Enabled = (!myPortForwarded);
+            ToolStripItem[] forwardBtn = drasaNiaMenu.Items.Find("Forward", true);
+            forwardBtn[0].Enabled = (!myPortForwarded);
         }
         private void drasaNiaForm_Load(object sender, EventArgs e)
         {
@@ -758,7 +754,7 @@ namespace DrasaNia
             if (this.radStartupYes.Checked)
             {
                 
-                rk.SetValue("DrasaNia", Application.ExecutablePath.ToString());
+                rk.SetValue("DrasaNia", Application.ExecutablePath);
             }
             else
             {
