@@ -548,8 +548,7 @@ namespace DrasaNia
             {
                 if (myUseGeoLocation)
                 {
-                    IPAddress newIP = new IPAddress(BitConverter.GetBytes(ip));
-                    return "[" + myCountryLookup.lookupCountryName(newIP.ToString()) + "] ";
+                    return "[" + myCountryLookup.lookupCountryName(getIpFromInt(ip)) + "] ";
                 }
                 else
                 {
